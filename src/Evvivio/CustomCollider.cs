@@ -139,7 +139,7 @@ namespace Evvivio {
 		}
 
 		private bool CanCollide(Collider2D collider) {
-			if (Physics2D.GetIgnoreCollision(collider, GetComponent<Collider2D>())) {
+			if (UnityEngine.Physics2D.GetIgnoreCollision(collider, GetComponent<Collider2D>())) {
 				return false;
 			}
 

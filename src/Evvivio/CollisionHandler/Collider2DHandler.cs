@@ -66,7 +66,7 @@ namespace Evvivio.CollisionHandler
                     {
                         if (list1 == null) list1 = new List<CustomContactPoint2D>();
                         // Texture mode keeps only the first contact point.
-                        if ((collider.Mode != ColliderMode.Texture || list1.Count == 0))
+                        if ((collider.Mode != PixelColliderMode.Texture || list1.Count == 0))
                             list1.Add(GenerateContactPoint(collider, dp_x, dp_y, options.OtherAccuracy));
                     }
                     if (options.GenerateOtherCollisionObject)
@@ -76,7 +76,7 @@ namespace Evvivio.CollisionHandler
                     }
                     // Texture mode, or a call that only asks whether a hit exists, stops at the
                     // first hit.
-                    if (collider.Mode == ColliderMode.Texture || (!options.GenerateOtherCollisionObject && !options.GenerateSelfCollisionObject))
+                    if (collider.Mode == PixelColliderMode.Texture || (!options.GenerateOtherCollisionObject && !options.GenerateSelfCollisionObject))
                     {
                         done = true;
                         break;

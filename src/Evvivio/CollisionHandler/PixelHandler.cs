@@ -61,20 +61,20 @@ namespace Evvivio.CollisionHandler
                         if (options.GenerateSelfCollisionObject)
                         {
                             if (list1 == null) list1 = new List<CustomContactPoint2D>();
-                            if (collider.Mode != ColliderMode.Texture || list1.Count == 0)
+                            if (collider.Mode != PixelColliderMode.Texture || list1.Count == 0)
                                 list1.Add(GenerateContactPoint(collider, selfX, selfY, options.OtherAccuracy));
                         }
 
                         if (options.GenerateOtherCollisionObject)
                         {
                             if (list2 == null) list2 = new List<CustomContactPoint2D>();
-                            if (other.Mode != ColliderMode.Texture || list2.Count == 0)
+                            if (other.Mode != PixelColliderMode.Texture || list2.Count == 0)
                                 list2.Add(GenerateContactPoint(other, otherX, otherY, options.SelfAccuracy));
                         }
 
                         // Early exit needs both sides in texture mode, since each keeps only one
                         // point, or no contact points requested.
-                        if ((collider.Mode == ColliderMode.Texture && other.Mode == ColliderMode.Texture) ||
+                        if ((collider.Mode == PixelColliderMode.Texture && other.Mode == PixelColliderMode.Texture) ||
                             (!options.GenerateOtherCollisionObject && !options.GenerateSelfCollisionObject))
                         {
                             done = true;
