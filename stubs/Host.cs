@@ -366,7 +366,7 @@ namespace StandIn {
 		private static void CopyFields(object source, object target, Type type, Dictionary<Object, Object> map) {
 			for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType) {
 				foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))) {
+					if (field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))) {
 						continue;
 					}
 					var value = Clone(field.GetValue(source), map);

@@ -123,6 +123,7 @@ namespace Evvivio {
 						newTex.SetPixel(x - (int) sourceRect.xMin, y - (int) sourceRect.yMin, pixels[x + y*originalWidth]);
 					}
 				}
+				this.pixels = newTex.GetPixels32();
 			}
 			newTex.Apply();
 			texture = newTex;
