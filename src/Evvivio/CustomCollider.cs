@@ -208,7 +208,7 @@ namespace Evvivio {
 
 			var collision = new GenerateCollisionResult();
 
-			if (targetCustomCollider && targetCustomCollider.useNativeUnityCollider) {
+			if (targetCustomCollider && !targetCustomCollider.useNativeUnityCollider) {
 				// For two pixel colliders the pair is generated once per step; the second side
 				// reads the cached result with its contact sides swapped.
 				if (!Collisions.TryGet(this.gameObject.GetInstanceID(), otherCollider.gameObject.GetInstanceID(), out collision)) {

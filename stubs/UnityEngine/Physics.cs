@@ -50,7 +50,10 @@ namespace UnityEngine {
 		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
 		public Bounds bounds { get { return WorldShape().Bounds(); } }
 
-		public bool OverlapPoint(Vector2 point) { return WorldShape().Contains(point); }
+		/// <summary>
+		/// A disabled collider is out of the physics world and overlaps nothing.
+		/// </summary>
+		public bool OverlapPoint(Vector2 point) { return enabled && gameObject.activeInHierarchy && WorldShape().Contains(point); }
 
 		internal abstract Shape2D WorldShape();
 
