@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Records the custom contact messages its object receives.
+/// Records the custom contact and pool messages its object receives.
 /// </summary>
 public class Recorder : MonoBehaviour {
 	public readonly List<string> Messages = new List<string>();
@@ -19,6 +19,8 @@ public class Recorder : MonoBehaviour {
 	private void OnCustomTriggerEnter2D(Collider2D collider) { Messages.Add("TriggerEnter"); }
 	private void OnCustomTriggerStay2D(Collider2D collider) { Messages.Add("TriggerStay"); }
 	private void OnCustomTriggerExit2D(Collider2D collider) { Messages.Add("TriggerExit"); }
+	private void PoolReset() { Messages.Add("PoolReset"); }
+	private void PoolRelease() { Messages.Add("PoolRelease"); }
 }
 
 public class ContactTests {
