@@ -25,9 +25,9 @@ namespace StandIn {
 		private static int tick;
 
 		public static readonly List<string> Log = new List<string>();
-		public static float DeltaTime = 0.02f;
-		public static float FixedDeltaTime = 0.02f;
-		public static double Time { get; private set; }
+		internal const float DeltaTime = 0.02f;
+		internal const float FixedDeltaTime = 0.02f;
+		internal static double Time { get; private set; }
 		public static bool QuitRequested { get; internal set; }
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace StandIn {
 			actions.Clear();
 		}
 
-		public static void Print(string line) {
+		internal static void Print(string line) {
 			Log.Add(line);
 			Console.WriteLine(line);
 		}

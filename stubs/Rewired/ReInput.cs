@@ -12,7 +12,7 @@ namespace Rewired {
 	}
 
 	public sealed class Player {
-		public readonly int id;
+		private readonly int id;
 		internal Player(int id) { this.id = id; }
 
 		/// <summary>

@@ -189,9 +189,6 @@ namespace UnityEngine {
 		public Vector3 size;
 
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-
-		public Vector3 min { get { return center - size / 2; } }
-		public Vector3 max { get { return center + size / 2; } }
 	}
 
 	public struct Ray {

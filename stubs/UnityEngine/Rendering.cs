@@ -5,7 +5,7 @@ using System;
 namespace UnityEngine {
 	public enum TextureFormat { RGBA32 = 4 }
 
-	public enum FilterMode { Point = 0, Bilinear = 1 }
+	public enum FilterMode { Point = 0 }
 
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
@@ -32,14 +32,12 @@ namespace UnityEngine {
 			colors.CopyTo(pixels, 0);
 		}
 
-		public Color GetPixel(int x, int y) { return pixels[x + y * width]; }
 		public void SetPixel(int x, int y, Color color) { pixels[x + y * width] = color; }
 		public void Apply(bool updateMipmaps = true) { }
 	}
 
 	public sealed class Sprite : Object {
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 
@@ -49,7 +47,6 @@ namespace UnityEngine {
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
 			return new Sprite {
 				texture = texture,
-				rect = rect,
 				pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
 				pixelsPerUnit = pixelsPerUnit
 			};
