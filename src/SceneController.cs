@@ -1,16 +1,13 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Fades the screen out over FadeDuration, then loads the scene.
+/// Loads a scene once the screen has had FadeDuration seconds to fade out.
 /// </summary>
 public class SceneController : MonoBehaviour {
 
 	public float FadeDuration = 1f;
-	// Optional full-screen image whose alpha goes from 0 to 1 while fading.
-	public Image FadeImage;
 
 	private bool isFading;
 
@@ -22,14 +19,7 @@ public class SceneController : MonoBehaviour {
 
 	private IEnumerator FadeAndLoad (string sceneName) {
 		isFading = true;
-		for (float t = 0f; t < FadeDuration; t += Time.deltaTime) {
-			if (FadeImage) {
-				Color colour = FadeImage.color;
-				colour.a = t / FadeDuration;
-				FadeImage.color = colour;
-			}
-			yield return null;
-		}
+		yield return new WaitForSeconds (FadeDuration);
 		SceneManager.LoadScene (sceneName);
 	}
 }

@@ -101,7 +101,7 @@ namespace UnityEngine {
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		}
 
-		public static Quaternion AngleAxis(float angle, Vector3 axis) {
+		private static Quaternion AngleAxis(float angle, Vector3 axis) {
 			var half = angle * Mathf.Deg2Rad / 2;
 			var s = (float)Math.Sin(half);
 			axis = axis.normalized;
@@ -149,7 +149,7 @@ namespace UnityEngine {
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
-		public static float Clamp01(float f) { return f < 0 ? 0 : f > 1 ? 1 : f; }
+		internal static float Clamp01(float f) { return f < 0 ? 0 : f > 1 ? 1 : f; }
 		/// <summary>
 		/// Halves round to the even number, as Unity's does: 0.5 gives 0, 1.5 gives 2.
 		/// </summary>

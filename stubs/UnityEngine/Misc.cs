@@ -66,7 +66,6 @@ namespace UnityEngine {
 	public static class Time {
 		public static float time { get { return (float)Host.Time; } }
 		public static float deltaTime { get { return Host.DeltaTime; } }
-		public static float fixedDeltaTime { get { return Host.FixedDeltaTime; } }
 	}
 
 	public static class Gizmos {

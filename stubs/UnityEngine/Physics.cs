@@ -28,7 +28,6 @@ namespace UnityEngine {
 
 	public sealed class Collision2D {
 		public Collider2D collider;
-		public GameObject gameObject;
 	}
 
 	public struct RaycastHit2D {
@@ -359,7 +358,7 @@ namespace UnityEngine {
 			if (!self || !other) {
 				return;
 			}
-			object argument = collision ? new Collision2D { collider = other, gameObject = other.gameObject } : (object)other;
+			object argument = collision ? new Collision2D { collider = other } : (object)other;
 			var targets = new List<GameObject> { self.gameObject };
 			var body = self.Body();
 			if (body && body.gameObject != self.gameObject) {
