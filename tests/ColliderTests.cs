@@ -5,7 +5,6 @@ using Evvivio.Shapes;
 using StandIn;
 using UnityEngine;
 using Xunit;
-using Physics2D = Evvivio.Physics2D;
 using RaycastHit = Evvivio.RaycastHit;
 
 public class ColliderTests {

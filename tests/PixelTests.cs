@@ -1,14 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evvivio;
-using Evvivio.Core;
-using Evvivio.Shapes;
 using StandIn;
 using UnityEngine;
 using Xunit;
-using Physics2D = Evvivio.Physics2D;
-using RaycastHit = Evvivio.RaycastHit;
 
 public class PixelTests {
 	private static readonly Color32 Red = new Color32(255, 0, 0, 255);

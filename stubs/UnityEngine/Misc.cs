@@ -30,7 +30,6 @@ namespace UnityEngine {
 	public sealed class RequireComponent : Attribute {
 		internal readonly Type[] Types;
 		public RequireComponent(Type type) { Types = new[] { type }; }
-		public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
 	}
 
 	[Flags]
