@@ -28,19 +28,20 @@ public class ShapeTests {
 		});
 		Host.Frame();
 
-		new Circle(0.05f, new Vector2(0, 0), new Color32(255, 0, 0, 100)).Change(GameObject.Find("T0"));
-		Assert.Equal("RGBA(255, 0, 0, 100) 100", At("T0", 23, 12));
-		Assert.Equal(Untouched, At("T0", 28, 10));
+		// A radius of 2.5 pixels: the squared radius has a fraction, the disc stays centred.
+		new Circle(0.025f, new Vector2(0, 0), new Color32(255, 0, 0, 100)).Change(GameObject.Find("T0"));
+		Assert.Equal("RGBA(255, 0, 0, 100) 100", At("T0", 22, 10));
+		Assert.Equal(Untouched, At("T0", 17, 10));
 
-		new Ring(0.04f, 0.06f, new Vector2(2, 0), (byte)0).Change(GameObject.Find("T1"));
-		Assert.Equal("RGBA(200, 100, 50, 0) 0", At("T1", 25, 10));
+		new Ring(0.01f, 0.025f, new Vector2(2, 0), (byte)0).Change(GameObject.Find("T1"));
+		Assert.Equal("RGBA(200, 100, 50, 0) 0", At("T1", 22, 10));
 		Assert.Equal(Untouched, At("T1", 20, 10));
 
-		new CircleWithEdge(0.04f, 0.06f, new Vector2(4, 0), p => {
+		new CircleWithEdge(0.01f, 0.025f, new Vector2(4, 0), p => {
 			p.Color = new Color32(p.Color.b, 0, 0, 7);
 			p.IsoValue = 7;
 		}).Change(GameObject.Find("T2"));
-		Assert.Equal("RGBA(50, 0, 0, 7) 7", At("T2", 20, 15));
+		Assert.Equal("RGBA(50, 0, 0, 7) 7", At("T2", 20, 12));
 		Assert.Equal(Untouched, At("T2", 20, 10));
 
 		new Line(0.04f, new Vector2(5.7f, 0), new Vector2(6.3f, 0), (byte)0).Change(GameObject.Find("T3"));

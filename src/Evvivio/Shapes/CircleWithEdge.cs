@@ -48,11 +48,11 @@ namespace Evvivio.Shapes
             
             var positionInPixels = pixelContainer.GetPixelPosition(WorldPosition);
             // The bounding box is offset by the squared radius rather than the radius, so it
-            // covers more columns than the disc needs; the distance test below still limits what
-            // gets changed.
-            float minX = Mathf.Max(0, (int)positionInPixels.x - squaredOuterRadius);
+            // covers more columns than the disc needs; it starts on a whole pixel, so the distance
+            // test below is made at the pixel that gets changed.
+            float minX = Mathf.Max(0, (int)(positionInPixels.x - squaredOuterRadius));
             float maxX = Mathf.Min((int)positionInPixels.x + squaredOuterRadius, pixelContainer.Width);
-            float minY = Mathf.Max(0, (int)positionInPixels.y - squaredOuterRadius);
+            float minY = Mathf.Max(0, (int)(positionInPixels.y - squaredOuterRadius));
             float maxY = Mathf.Min((int)positionInPixels.y + squaredOuterRadius, pixelContainer.Height);
 
             // An empty box means the shape lies wholly outside the container, so nothing is

@@ -45,10 +45,10 @@ namespace Evvivio.Shapes
             
             var positionInPixels = pixelContainer.GetPixelPosition(WorldPosition);
             // The box reaches out by the squared radius, not the radius, so it is larger than the
-            // ring; the distance test keeps the result exact.
-            float minX = Mathf.Max(0, (int)positionInPixels.x - squaredOuterRadius);
+            // ring; it starts on a whole pixel, so the distance test is made at the pixel written.
+            float minX = Mathf.Max(0, (int)(positionInPixels.x - squaredOuterRadius));
             float maxX = Mathf.Min((int)positionInPixels.x + squaredOuterRadius, pixelContainer.Width);
-            float minY = Mathf.Max(0, (int)positionInPixels.y - squaredOuterRadius);
+            float minY = Mathf.Max(0, (int)(positionInPixels.y - squaredOuterRadius));
             float maxY = Mathf.Min((int)positionInPixels.y + squaredOuterRadius, pixelContainer.Height);
 
             if(minX >= maxX || minY >= maxY)
