@@ -92,6 +92,7 @@ public class ColliderTests {
 		var edges = collider.GetComponents<EdgeCollider2D>();
 		Assert.Equal(2, edges.Length);
 		Assert.True(edges.All(e => e.points.Length > 3));
+		Assert.True(edges.All(e => e.points[0] == e.points[e.points.Length - 1]));
 		Assert.Empty(collider.GetComponents<PolygonCollider2D>());
 	}
 

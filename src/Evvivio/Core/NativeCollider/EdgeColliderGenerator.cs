@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Evvivio.Core.NativeCollider {
@@ -11,13 +12,13 @@ namespace Evvivio.Core.NativeCollider {
 
 		/// <summary>
 		/// One EdgeCollider2D for each surface, using the trigger flag and material of the pixel
-		/// collider.
+		/// collider. A surface is a closed loop, so its chain ends on its first point again.
 		/// </summary>
 		protected override void SetPath(Vector2[] path, int index) {
 			var collider = this.evvivioCollider.gameObject.AddComponent<EdgeCollider2D>();
 			collider.isTrigger = this.evvivioCollider.IsTrigger;
 			collider.sharedMaterial = this.evvivioCollider.Material;
-			collider.points = path;
+			collider.points = path.Concat(new[] { path[0] }).ToArray();
 			this.colliders[index] = collider;
 		}
 
