@@ -98,7 +98,7 @@ public class TerrainTests {
 
 	[Fact]
 	public void LargeTextureIsSplitIntoTilesShowingTheirPixelAreas() {
-		World.Load(() => World.Add("Large", Vector3.zero, typeof(LargeEvvivioTexture)));
+		World.Load(() => World.Add("Large", new Vector3(2, 1, 0), typeof(LargeEvvivioTexture)));
 		var large = GameObject.Find("Large").GetComponent<LargeEvvivioTexture>();
 		var material = new Material();
 		large.BlockSize = 64;
@@ -106,6 +106,7 @@ public class TerrainTests {
 		large.Texture = Numbered(150, 100);
 		Assert.Equal(new[] { 3, 2 }, new[] { large.BlocksX, large.BlocksY });
 		Assert.Equal(6, GameObject.Find("LargeChangeableTexture.ProxyGO").transform.childCount);
+		Assert.Equal(new Vector3(1.57f, 0.82f, 0), large.Blocks[0].Texture.transform.position);
 		var last = large.Blocks[5].Texture;
 		Assert.Equal(new[] { 22, 36 }, new[] { last.Width, last.Height });
 		Assert.Equal(new Color32(128, 64, 0, 255), last.GetPixel(0, 0));

@@ -93,6 +93,7 @@ namespace Evvivio {
       proxyGO = new GameObject("LargeChangeableTexture.ProxyGO");
       proxyGO.hideFlags = HideFlags.NotEditable;
       proxyGO.transform.parent = transform;
+      proxyGO.transform.localPosition = Vector3.zero;
 
       blocksX = (int)Math.Ceiling(width / (float)BlockSize);
       blocksY = (int)Math.Ceiling(height / (float)BlockSize);
@@ -119,9 +120,9 @@ namespace Evvivio {
               new Type[] { typeof(EvvivioTexture) });
           go.GetComponent<Renderer>().sharedMaterial = Material;
           go.hideFlags = HideFlags.NotEditable;
-          go.transform.position = pos;
-          // The position is set before parenting, while the proxy has no local offset.
+          // The position is relative to the proxy, which sits on this object.
           go.transform.parent = proxyGO.transform;
+          go.transform.localPosition = pos;
 
           block.Texture = go.GetComponent<EvvivioTexture>();
           block.Texture.PixelsPerUnit = pixelsPerUnit;
