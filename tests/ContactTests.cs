@@ -16,9 +16,9 @@ public class Recorder : MonoBehaviour {
 	private void OnCustomCollisionEnter2D(CustomCollision2D collision) { Record("Enter", collision); }
 	private void OnCustomCollisionStay2D(CustomCollision2D collision) { Record("Stay", collision); }
 	private void OnCustomCollisionExit2D(CustomCollision2D collision) { Record("Exit", collision); }
-	private void OnCustomTriggerEnter2D(Collider2D collider) { Messages.Add("TriggerEnter"); }
-	private void OnCustomTriggerStay2D(Collider2D collider) { Messages.Add("TriggerStay"); }
-	private void OnCustomTriggerExit2D(Collider2D collider) { Messages.Add("TriggerExit"); }
+	private void OnCustomTriggerEnter2D(Collider2D collider) { Messages.Add("TriggerEnter " + collider.gameObject.name); }
+	private void OnCustomTriggerStay2D(Collider2D collider) { Messages.Add("TriggerStay " + collider.gameObject.name); }
+	private void OnCustomTriggerExit2D(Collider2D collider) { Messages.Add("TriggerExit " + collider.gameObject.name); }
 	private void PoolReset() { Messages.Add("PoolReset"); }
 	private void PoolRelease() { Messages.Add("PoolRelease"); }
 }
@@ -90,6 +90,13 @@ public class ContactTests {
 		Host.Frame();
 		Assert.Equal(new[] { "Enter", "Stay", "Exit" }, Messages("A"));
 		Assert.Equal(new[] { "Enter", "Stay", "Exit" }, Messages("Ball"));
+
+		// Back in contact, then out of the capture circle in one step.
+		ball.transform.position = new Vector3(0.28f, 0, 0);
+		Host.Frame();
+		ball.transform.position = new Vector3(0.5f, 0.5f, 0);
+		Host.Frame();
+		Assert.Equal(new[] { "Enter", "Stay", "Exit", "Enter", "Exit" }, Messages("Ball"));
 	}
 
 	[Fact]
@@ -107,14 +114,22 @@ public class ContactTests {
 		Assert.True(c.Collisions[0].Contacts.Sum(p => p.Normal.x) > 0);
 		Assert.True(Find("A").GetComponent<Rigidbody2D>().velocity.x < 0.1f);
 		Assert.True(Find("C").GetComponent<Rigidbody2D>().velocity.x > -0.1f);
+
+		// Out of each other's capture circles in one step, then back.
+		Find("C").transform.position = new Vector3(0.5f, 0.5f, 0);
+		Host.Frame();
+		Find("C").transform.position = new Vector3(0.35f, 0, 0);
+		Host.Frame();
+		Assert.Equal(new[] { "Enter", "Exit", "Enter" }, a.Messages);
+		Assert.Equal(new[] { "Enter", "Exit", "Enter" }, c.Messages);
 	}
 
 	[Fact]
 	public void ATriggerOnEitherSideSendsTriggerMessagesWithoutContactPointsOrPushing() {
 		Scene(0.28f, new Vector2(-1, 0), false, a => a.IsTrigger = true);
 		Host.Frame();
-		Assert.Equal(new[] { "TriggerEnter" }, Messages("A"));
-		Assert.Equal(new[] { "TriggerEnter" }, Messages("Ball"));
+		Assert.Equal(new[] { "TriggerEnter Ball" }, Messages("A"));
+		Assert.Equal(new[] { "TriggerEnter A" }, Messages("Ball"));
 		Assert.Equal(new Vector2(-1, 0), Find("Ball").GetComponent<Rigidbody2D>().velocity);
 
 		var result = Find("A").GetComponent<EvvivioCollider>().GenerateCollision(Find("Ball").GetComponent<Collider2D>());

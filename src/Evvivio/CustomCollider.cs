@@ -74,7 +74,7 @@ namespace Evvivio {
 				this.proxyCollider.isTrigger = true;
 				this.proxyCollider.sharedMaterial = this.Material;
 				// A circle added here stays a disabled trigger, used only for its radius and as
-				// the collider passed in trigger messages.
+				// the collider that plain colliders are handed in their messages.
 				this.proxyCollider.enabled = false;
 				this.proxyCollider.radius = this.boundsRadius;
 			}
@@ -170,16 +170,19 @@ namespace Evvivio {
 		}
 
 		internal void OnTransmitterTriggerExit2D(Collider2D collider) {
+			// Counts are kept under the mapped collider, as in HandleCollision.
+			var targetCustomCollider = collider.gameObject.GetComponentInParent<CustomCollider>();
+			var covertedCollider = (targetCustomCollider) ? targetCustomCollider.GetComponent<Collider2D>() : collider;
 			// Exit is sent only for colliders that had an enter; unknown colliders are ignored.
-			if (this.GetCollisionCount(collider) != 0) {
-				var targetCustomCollider = collider.gameObject.GetComponentInParent<CustomCollider>();
-				var covertedCollider = (targetCustomCollider) ? targetCustomCollider.GetComponent<Collider2D>() : collider;
-
+			if (this.GetCollisionCount(covertedCollider) != 0) {
 				var isTriggerCollision = this.IsTrigger || (targetCustomCollider && targetCustomCollider.IsTrigger
 					|| (!targetCustomCollider && covertedCollider.isTrigger));
 
-				this.DispatchOnCollisionExit(this.gameObject, isTriggerCollision, this.GenerateCollision2D(collider, null));
-				this.collisionCount.Remove(collider);
+				this.DispatchOnCollisionExit(this.gameObject, isTriggerCollision, this.GenerateCollision2D(covertedCollider, null));
+				if (!targetCustomCollider) {
+					this.DispatchOnCollisionExit(collider.gameObject, isTriggerCollision, this.GenerateCollision2D(proxyCollider, null));
+				}
+				this.collisionCount.Remove(covertedCollider);
 			}
 		}
 
@@ -291,7 +294,7 @@ namespace Evvivio {
 
 		private void DispatchOnCollisionEnter(GameObject target, bool isTrigger, CustomCollision2D collision) {
 			if (isTrigger) {
-				target.SendMessage("OnCustomTriggerEnter2D", this.proxyCollider, SendMessageOptions.DontRequireReceiver);
+				target.SendMessage("OnCustomTriggerEnter2D", collision.Collider, SendMessageOptions.DontRequireReceiver);
 			} else {
 				target.SendMessage("OnCustomCollisionEnter2D", collision, SendMessageOptions.DontRequireReceiver);
 			}
@@ -299,7 +302,7 @@ namespace Evvivio {
 
 		private void DispatchOnCollisionStay(GameObject target, bool isTrigger, CustomCollision2D collision) {
 			if (isTrigger) {
-				target.SendMessage("OnCustomTriggerStay2D", this.proxyCollider, SendMessageOptions.DontRequireReceiver);
+				target.SendMessage("OnCustomTriggerStay2D", collision.Collider, SendMessageOptions.DontRequireReceiver);
 			} else {
 				target.SendMessage("OnCustomCollisionStay2D", collision, SendMessageOptions.DontRequireReceiver);
 			}
@@ -307,7 +310,7 @@ namespace Evvivio {
 
 		private void DispatchOnCollisionExit(GameObject target, bool isTrigger, CustomCollision2D collision) {
 			if (isTrigger) {
-				target.SendMessage("OnCustomTriggerExit2D", this.proxyCollider, SendMessageOptions.DontRequireReceiver);
+				target.SendMessage("OnCustomTriggerExit2D", collision.Collider, SendMessageOptions.DontRequireReceiver);
 			} else {
 				target.SendMessage("OnCustomCollisionExit2D", collision, SendMessageOptions.DontRequireReceiver);
 			}
