@@ -38,6 +38,13 @@ public class CoreTests {
 		Assert.Equal(8, border[0].Points.Count);
 		Assert.Contains(new Vector2(-0.5f, 2), border[0].Points);
 		Assert.Equal(8, border[0].Points.Distinct().Count());
+
+		// A pixel of the right neighbour, beside this mask's border, is outlined in the outer cells.
+		var contour = new Contour(new byte[9], 3, 3);
+		contour.Neighbours[2, 1] = new Contour(new byte[] { 0, 0, 0, 255, 0, 0, 0, 0, 0 }, 3, 3);
+		var neighbour = contour.FindSurfaces();
+		Assert.Single(neighbour);
+		Assert.True(neighbour[0].Points.All(p => p.x >= 2.5f && p.x <= 3.5f && p.y >= 0.5f && p.y <= 1.5f));
 	}
 
 	[Fact]

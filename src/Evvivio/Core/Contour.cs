@@ -49,8 +49,13 @@ namespace Evvivio.Core {
 			}
 
 			private void FlipChain() {
-				// Reverses each segment and swaps links, walking along the old Next.
-				for(var cur = this; cur != null; ) {
+				// Reverses each segment and swaps links, walking along the old Next from the
+				// chain's first segment, so segments before this one are reversed too.
+				var first = this;
+				while (first.Prev != null) {
+					first = first.Prev;
+				}
+				for(var cur = first; cur != null; ) {
 					cur.Flip();
 					var val = cur.Next;
 					cur.Next = cur.Prev;
@@ -180,15 +185,15 @@ namespace Evvivio.Core {
 				int ncy = y == -1 ? 0 : y == this.Height ? 2 : 1;
 
 				// Wrap around pixel coordinates if needed
-				if (ncx < 0)
+				if (ncx == 0)
 					x += this.Width;
 				// Maps -1 or Width into the neighbour's own range using this mask's size, so
-				// neighbours must match it.
-				if (ncx > 0)
+				// neighbours must match it; a coordinate inside the range stays as it is.
+				if (ncx == 2)
 					x -= this.Width;
-				if (ncy < 0)
+				if (ncy == 0)
 					y += this.Height;
-				if (ncy > 0)
+				if (ncy == 2)
 					y -= this.Height;
 
 				return this.GetNeighbourCellValue(ncx, ncy, x, y);
@@ -216,9 +221,10 @@ namespace Evvivio.Core {
 		/// </summary>
 		private List<Surface> ExtractEdgesFromCells(Cell[,] cells) {
 			var surfaces = new List<Surface>();
-			// Each chain is marked while followed, so every closed loop becomes one surface.
-			for (int y = 0; y <= this.Height; y++) {
-				for (int x = 0; x <= this.Width; x++) {
+			// Each chain is marked while followed, so every closed loop becomes one surface. All
+			// cells are read, up to index Width + 2, where shapes of the neighbours can lie.
+			for (int y = 0; y <= this.Height + 2; y++) {
+				for (int x = 0; x <= this.Width + 2; x++) {
 					if (cells[x, y] == null) continue;
 					// Follow lines to its end, export points
 					for(int i = 0; i < cells[x, y].Lines.Length; i++) {
