@@ -164,6 +164,20 @@ public class ContactTests {
 	}
 
 	[Fact]
+	public void ContactPointsOnABoxLieOnItsFacesWhereItsOffsetPutsThem() {
+		World.Load(() => {
+			World.Pixels("A", Vector3.zero, World.Solid(40, 40), ColliderType.Bounds);
+			var box = World.Add("Box", new Vector3(0.3f, 0, 0), typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+			box.size = new Vector2(0.2f, 0.2f);
+			box.offset = new Vector2(-0.05f, 0);
+		});
+		var result = Find("A").GetComponent<EvvivioCollider>().GenerateCollision(Find("Box").GetComponent<Collider2D>(),
+			new GenerateCollisionOptions { GenerateOtherCollisionObject = true });
+		Assert.Equal(0.15f, result.OtherContactPoints.Min(p => p.Point.x), 3);
+		Assert.InRange(result.OtherContactPoints.Max(p => p.Point.x), 0.15f, 0.2f);
+	}
+
+	[Fact]
 	public void CollisionsAreLookedUpByIssuerThenOther() {
 		var result = new GenerateCollisionResult();
 		Collisions.Purge();

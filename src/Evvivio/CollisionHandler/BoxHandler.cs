@@ -23,18 +23,18 @@ namespace Evvivio.CollisionHandler
                 if (normalized.x < 0)
                 {
                     // The point is projected onto the chosen face, keeping the other local
-                    // coordinate.
+                    // coordinate; the offset taken off above is added back.
                     return new CustomContactPoint2D()
                     {
                         Normal = owner.transform.TransformDirection(Vector3.left),
-                        Point = owner.transform.TransformPoint(new Vector3(-owner.size.x / 2, localPos.y, 0))
+                        Point = owner.transform.TransformPoint(new Vector3(-owner.size.x / 2, localPos.y, 0) + (Vector3)owner.offset)
                     };
                 }
 
                 return new CustomContactPoint2D()
                 {
                     Normal = owner.transform.TransformDirection(Vector3.right),
-                    Point = owner.transform.TransformPoint(new Vector3(owner.size.x / 2, localPos.y, 0))
+                    Point = owner.transform.TransformPoint(new Vector3(owner.size.x / 2, localPos.y, 0) + (Vector3)owner.offset)
                 };
             }
             else
@@ -44,14 +44,14 @@ namespace Evvivio.CollisionHandler
                     return new CustomContactPoint2D()
                     {
                         Normal = owner.transform.TransformDirection(Vector3.down),
-                        Point = owner.transform.TransformPoint(new Vector3(localPos.x, -owner.size.y / 2, 0))
+                        Point = owner.transform.TransformPoint(new Vector3(localPos.x, -owner.size.y / 2, 0) + (Vector3)owner.offset)
                     };
                 }
 
                 return new CustomContactPoint2D()
                 {
                     Normal = owner.transform.TransformDirection(Vector3.up),
-                    Point = owner.transform.TransformPoint(new Vector3(localPos.x, owner.size.y / 2, 0))
+                    Point = owner.transform.TransformPoint(new Vector3(localPos.x, owner.size.y / 2, 0) + (Vector3)owner.offset)
                 };
             }
         }
