@@ -57,6 +57,8 @@ public class ColliderTests {
 		before = shared.Pixels;
 		shared.SetPixel(1, 0, 0);
 		Assert.Same(before, shared.Pixels);
+		shared.Pivot = Vector2.zero;
+		Assert.Equal(0, shared.GetPixel(1, 0));
 
 		var own = Collider(c => { c.ShareCollisionPixelsUntilDirty = false; c.Texture = texture; });
 		before = own.Pixels;

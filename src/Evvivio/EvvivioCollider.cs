@@ -405,8 +405,11 @@ namespace Evvivio {
 			}
 		}
 
+		/// <summary>
+		/// Only pixels still shared with the texture are read from it again, so edits are kept.
+		/// </summary>
 		public void UpdateNativeCollider() {
-			if (texture != null) {
+			if (texture != null && pixelsAreShared) {
 				SetupFromTexture(texture);
 			} else {
 				CreateCollider();			
