@@ -112,6 +112,12 @@ public class ColliderTests {
 		Assert.Equal(0.06f, plain.Max(p => p.x), 3);
 		Assert.Equal(0.05f, path(0, 5, 0).Max(p => p.x), 3);
 		Assert.NotEqual(plain, path(1, 5, 90));
+
+		// 10 pixels reduced twice leave 2, each covering 4: the solid 4x4 corner ends at pixel 4.
+		var corner = new Texture2D(10, 10);
+		corner.SetPixels32(Enumerable.Range(0, 100).Select(i => new Color32(0, 0, 0, (byte)(i % 10 < 4 && i < 40 ? 255 : 0))).ToArray());
+		var reducedTwice = Collider(c => { c.ColliderGenerationSettings.ReduceResolutionTimes = 2; c.Texture = corner; });
+		Assert.Equal(-0.01f, reducedTwice.GetComponent<PolygonCollider2D>().GetPath(0).Max(p => p.x), 3);
 	}
 
 	[Fact]

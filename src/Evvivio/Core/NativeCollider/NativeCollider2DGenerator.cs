@@ -68,10 +68,10 @@ namespace Evvivio.Core.NativeCollider {
 			point.y += 0.5f;
 
 			// Align to the original pixel mask
-			point.x *= originalWidth / contour.Width;
-			// Integer division: 64 / 32 gives 2; for sizes that do not divide evenly the factor is
-			// truncated.
-			point.y*= originalHeight / contour.Height;
+			point.x *= 1 << this.evvivioCollider.ColliderGenerationSettings.ReduceResolutionTimes;
+			// Each reduction halves the mask, so a reduced pixel covers 2 ^ ReduceResolutionTimes
+			// original pixels on each side, whatever columns and rows were dropped.
+			point.y*= 1 << this.evvivioCollider.ColliderGenerationSettings.ReduceResolutionTimes;
 
 			// Scale to Unity 
 			return point / this.evvivioCollider.PixelsPerUnit;
