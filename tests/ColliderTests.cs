@@ -132,6 +132,11 @@ public class ColliderTests {
 		Assert.Equal(1, hit.Distance, 3);
 		Assert.False(collider.Raycast(new Ray(new Vector3(-1, 0.005f, 0), Vector3.right), out hit, 0.9f));
 		Assert.False(collider.Raycast(new Ray(new Vector3(-1, 0.2f, 0), Vector3.right), out hit, 3));
+
+		collider.PivotMode = PivotMode.Bottom | PivotMode.Left;
+		Assert.True(collider.Raycast(new Ray(new Vector3(-1, 0.105f, 0), Vector3.right), out hit, 3));
+		Assert.Equal(new Vector3(0.2f, 0.1f, 0), hit.Point);
+		Assert.Equal(new Vector3(-1, 0, 0), hit.Normal);
 	}
 
 	[Fact]

@@ -264,7 +264,10 @@ namespace Evvivio {
 				var hasHit = Raycast(ref x0, ref y0, (int)to.x, (int)to.y);
 				if (hasHit) {
 					var hitPos = UnitConversionHelper.PixelToWorldSpace(transform, new Vector3(x0, y0), (int) pivot.x, (int) pivot.y, PixelsPerUnit);
-					hit = RaycastHit.Create(Vector3.Distance(ray.origin, hitPos), hitPos, this, (Collider2D) proxyCollider);
+					// GetNormalAt reads around the image centre, so it is handed the hit pixel's
+					// position in that frame.
+					var normalPos = UnitConversionHelper.PixelToWorldSpace(transform, new Vector3(x0, y0), Width / 2, Height / 2, PixelsPerUnit);
+					hit = RaycastHit.Create(Vector3.Distance(ray.origin, hitPos), hitPos, GetNormalAt(normalPos, NormalAccuracy.Normal), (Collider2D) proxyCollider);
 					return true;
 				}
 			}
