@@ -49,6 +49,8 @@ public class TerrainTests {
 		terrain.Material = material;
 		terrain.BackMaterial = backMaterial;
 		terrain.PixelsPerUnit = 50;
+		Host.Frame();
+		Assert.Equal(new Vector3(0.44f, 0.72f, 0), last.Collider.GetComponent<PolygonCollider2D>().bounds.size);
 		terrain.IsoValueThreshold = 10;
 		terrain.NormalAccuracy = NormalAccuracy.Zero;
 		terrain.PhysicsMaterial = physicsMaterial;
@@ -56,6 +58,8 @@ public class TerrainTests {
 		Host.Frame();
 		Assert.NotSame(polygon, last.Collider.GetComponent<PolygonCollider2D>());
 		Assert.Single(last.Collider.GetComponents<PolygonCollider2D>());
+		Assert.Equal(new Vector3(1.28f, 0.64f, 0), last.FrontTexture.transform.position);
+		Assert.Equal(new Vector3(1.28f, 0.64f, 0), last.BackTexture.transform.position);
 
 		Action<TerrainBlock> hasTheTerrainsSettings = block => {
 			var front = block.FrontTexture.GetComponent<SpriteRenderer>();
@@ -63,7 +67,7 @@ public class TerrainTests {
 			Assert.Equal(new[] { 4, 3, 2, 2 }, new[] { front.sortingOrder, back.sortingOrder, front.sortingLayerID, back.sortingLayerID });
 			Assert.Same(material, front.sharedMaterial);
 			Assert.Same(backMaterial, back.sharedMaterial);
-			Assert.Equal(50, block.Collider.PixelsPerUnit);
+			Assert.Equal(new[] { 50f, 50, 50 }, new[] { block.Collider.PixelsPerUnit, block.FrontTexture.PixelsPerUnit, block.BackTexture.PixelsPerUnit });
 			Assert.Equal(10, block.Collider.IsoValueThreshold);
 			Assert.Equal(NormalAccuracy.Zero, block.Collider.NormalAccuracy);
 			Assert.Same(physicsMaterial, block.Collider.Material);
@@ -75,8 +79,8 @@ public class TerrainTests {
 		Assert.Equal(new[] { 2, 1 }, new[] { terrain.BlocksX, terrain.BlocksY });
 		foreach (var block in terrain.Blocks) {
 			hasTheTerrainsSettings(block);
-			Assert.Equal(50, block.FrontTexture.PixelsPerUnit);
 		}
+		Assert.Equal(new Vector3(1, 0, 0), terrain.Blocks[1].FrontTexture.transform.position);
 
 		terrain.Clear();
 		Assert.Null(terrain.Blocks);

@@ -217,11 +217,21 @@ namespace Evvivio
 					return;
 				}
 
+				// Block positions are in world units, so they scale by the old value over the new.
+				var scale = pixelsPerUnit / value;
 				pixelsPerUnit = value;
 
 				foreach (var block in Blocks)
 				{
 					block.Collider.PixelsPerUnit = pixelsPerUnit;
+					block.Collider.UpdateNativeCollider(); //regenerate the collider
+					block.FrontTexture.PixelsPerUnit = pixelsPerUnit;
+					block.FrontTexture.transform.localPosition *= scale;
+					if (block.BackTexture)
+					{
+						block.BackTexture.PixelsPerUnit = pixelsPerUnit;
+						block.BackTexture.transform.localPosition *= scale;
+					}
 				}
 			}
 		}
@@ -466,11 +476,11 @@ namespace Evvivio
 						dataHeight);
 
 					// Each block is placed at its own centre, relative to the centre of the whole
-					// terrain, at 100 pixels per world unit. With width 150, the block at x = 2
-					// sits at -0.75 + (128 + 11) / 100 = 0.64 units.
+					// terrain, at PixelsPerUnit pixels per world unit. With width 150 and 100, the
+					// block at x = 2 sits at -0.75 + (128 + 11) / 100 = 0.64 units.
 					var position = new Vector2(
-						-width / 100f / 2f + (x * BlockSize + dataWidth / 2f) / 100f,
-						-height / 100f / 2f + (y * BlockSize + dataHeight / 2f) / 100f);
+						-width / PixelsPerUnit / 2f + (x * BlockSize + dataWidth / 2f) / PixelsPerUnit,
+						-height / PixelsPerUnit / 2f + (y * BlockSize + dataHeight / 2f) / PixelsPerUnit);
 
 					if (generateBackground)
 					{ //we are generating the background unlit pass
