@@ -173,10 +173,13 @@ public class TerrainTests {
 			pixels[20 + y * 40] = new Color32();
 		}
 		texture.SetPixels32(pixels);
-		Rock(texture, s => s.TrySplitOnStart = true);
+		Rock(texture, s => { s.TrySplitOnStart = true; s.GetComponent<EvvivioCollider>().PixelsPerUnit = 50; });
 		Host.Frame();
 		Assert.Null(GameObject.Find("Rock"));
 		Assert.Equal(20, GameObject.Find("Rock(Clone)").GetComponent<EvvivioTexture>().Width);
+		// The left half's centre is 10 pixels left of the middle: 0.2 units at 50, turned half
+		// round, then one step of the velocity.
+		Assert.Equal(new Vector3(2.2f, 1, 0) + new Vector3(0.02f, 0.04f, 0), GameObject.Find("Rock(Clone)").transform.position);
 	}
 
 	[Fact]

@@ -77,8 +77,8 @@ namespace Evvivio {
 				var xPixels = colliderRegion.Info.MinX + colliderRegion.Info.Width/2f - evvivioCollider.Width/2f;
 				var yPixels = colliderRegion.Info.MinY +
 				              colliderRegion.Info.Height/2f - evvivioCollider.Height/2f;
-				// Divides by a fixed 100 rather than the collider's PixelsPerUnit.
-				var worldPosition = transform.TransformPoint(new Vector3(xPixels/100, yPixels/100, 0));
+				// Pixels become local units through the collider's PixelsPerUnit.
+				var worldPosition = transform.TransformPoint(new Vector3(xPixels/evvivioCollider.PixelsPerUnit, yPixels/evvivioCollider.PixelsPerUnit, 0));
 				fragments.Add(CreateFragment(worldPosition, colliderRegion, pixelRegion));
 			}
 			// The original object is destroyed only after all fragments are copied from it.
