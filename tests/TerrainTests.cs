@@ -221,6 +221,12 @@ public class TerrainTests {
 		Assert.Equal(HideFlags.None, first.hideFlags);
 		Assert.Equal("PoolReset", first.GetComponent<Recorder>().Messages.Last());
 		Assert.Throws<InvalidOperationException>(() => ObjectPool<GameObject>.Get("no such pool"));
+
+		// A released object goes with its scene; the pool, kept on load, makes a new one.
+		ObjectPool<GameObject>.Release(name, first);
+		Host.LoadScene("Next");
+		Assert.False(first);
+		Assert.True(ObjectPool<GameObject>.Get(name));
 	}
 
 	[Fact]

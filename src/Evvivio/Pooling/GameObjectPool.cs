@@ -41,5 +41,10 @@ namespace Evvivio.Pooling {
 		protected override void Destroy(GameObject what) {
 			Object.Destroy(what);
 		}
+
+		protected override bool IsDestroyed(GameObject what) {
+			// A destroyed object compares equal to null.
+			return what == null;
+		}
 	}
 }

@@ -41,6 +41,10 @@ namespace Evvivio.Pooling {
 
 		private T Get(Action<T> beforeReset = null) {
 			T result;
+			// Objects destroyed while queued, such as with the scene they were in, are dropped.
+			while (content.Count > 0 && IsDestroyed(content.Peek())) {
+				content.Dequeue();
+			}
 			if (content.Count == 0) {
 				result = Create();
 			} else {
@@ -69,5 +73,6 @@ namespace Evvivio.Pooling {
 		
 		protected abstract T Create();
 		protected abstract void Destroy(T what);
+		protected abstract bool IsDestroyed(T what);
 	}
 }
