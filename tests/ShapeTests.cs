@@ -48,6 +48,9 @@ public class ShapeTests {
 		Assert.Equal("RGBA(200, 100, 50, 0) 0", At("T3", 0, 10));
 		Assert.Equal("RGBA(200, 100, 50, 0) 0", At("T3", 39, 10));
 		Assert.Equal(Untouched, At("T3", 20, 2));
+		// A line thicker than the object covers it without any edge crossing it.
+		new Line(1, new Vector2(5.5f, 0), new Vector2(6.5f, 0), (byte)5).Change(GameObject.Find("T3"));
+		Assert.Equal("RGBA(200, 100, 50, 5) 5", At("T3", 20, 2));
 
 		new Rectangle(new Vector2(7.9f, -0.05f), new Vector2(8.1f, 0.05f), (byte)9).Change(GameObject.Find("T4"));
 		Assert.Equal("RGBA(200, 100, 50, 9) 9", At("T4", 30, 15));

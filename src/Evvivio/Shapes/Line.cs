@@ -109,8 +109,13 @@ namespace Evvivio.Shapes
             var isLineVisible = LineClipper.Clip(pos1, pos2, rect, out clippedPos1, out clippedPos2);
             isLineVisible = LineClipper.Clip(pos2, pos3, rect, out clippedPos2, out clippedPos3) || isLineVisible;
             isLineVisible = LineClipper.Clip(pos3, pos4, rect, out clippedPos3, out clippedPos4) || isLineVisible;
-            // The quad is drawn if any of the three clipped edges is visible.
-            if(!isLineVisible)
+            // The quad is drawn if any of the three clipped edges is visible. Otherwise it can still
+            // cross the container with its start edge or cover it whole, drawn from its unclipped
+            // corners, so it is skipped only when its bounds miss the container.
+            if(!isLineVisible && (Mathf.Max(Mathf.Max(pos1.x, pos2.x), Mathf.Max(pos3.x, pos4.x)) < rect.xMin ||
+                Mathf.Min(Mathf.Min(pos1.x, pos2.x), Mathf.Min(pos3.x, pos4.x)) > rect.xMax ||
+                Mathf.Max(Mathf.Max(pos1.y, pos2.y), Mathf.Max(pos3.y, pos4.y)) < rect.yMin ||
+                Mathf.Min(Mathf.Min(pos1.y, pos2.y), Mathf.Min(pos3.y, pos4.y)) > rect.yMax))
             {
                 return;
             }
