@@ -32,12 +32,17 @@ namespace Evvivio.Core.NativeCollider {
 
     /// <summary>
     /// With destroy false every other Collider2D on the object is removed and this generator's own
-    /// collider stays; with destroy true all of them go.
+    /// collider stays; with destroy true all of them go. As in the base, the editor removes them at
+    /// once, since it does not allow Destroy outside play mode.
     /// </summary>
     public override void RemoveColliders(bool destroy) {
       foreach (var c in evvivioCollider.GetComponents<Collider2D>()) {
         if (c != collider || destroy) {
-          Object.Destroy((Object)c);
+          if (Application.isEditor) {
+            Object.DestroyImmediate((Object)c);
+          } else {
+            Object.Destroy((Object)c);
+          }
         }
       }
     }
