@@ -42,9 +42,9 @@ namespace Evvivio.Shapes
             var minY = Mathf.Max(0, (int)positionInPixelsStart.y);
             var maxY = Mathf.Min((int)positionInPixelsEnd.y, pixelContainer.Height - 1);
 
-            // A box one pixel wide or tall counts as empty here, even though the loops below
-            // include both ends.
-            if(minX >= maxX || minY >= maxY)
+            // A box one pixel wide or tall holds that column or row, since the loops below include
+            // both ends.
+            if(minX > maxX || minY > maxY)
             {
                 return;
             }
