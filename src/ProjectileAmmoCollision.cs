@@ -7,23 +7,15 @@ using UnityEngine;
 public class ProjectileAmmoCollision : ProjectileAmmo
 {
     public GameObject ImpactEffect;
-    private WeaponHolder owner;
     public float ExplosionForce = 20;
     public float ExplosionRadius = 100;
     public int DestructionPixelRadius = 5;
 
-    public override void OnStart(WeaponHolder owner, GameObject projectile)
-    {
-        // Stored on the asset, so the last caller's owner is the one used by every later hit.
-        this.owner = owner;
-    }
-
     public void OnHit(ProjectileCollisionBehaviour projectile)
     {
-        // The coroutine runs on the owner's MonoBehaviour because a ScriptableObject cannot start
-        // coroutines; with no owner the hit does nothing.
-        if (owner)
-            owner.StartCoroutine(Logic(projectile.gameObject));
+        // The coroutine runs on the projectile that hit, which is active now, because a
+        // ScriptableObject cannot start coroutines; the asset is shared, so no shooter is kept.
+        projectile.StartCoroutine(Logic(projectile.gameObject));
     }
 
     private IEnumerator Logic(GameObject projectile)
@@ -36,8 +28,9 @@ public class ProjectileAmmoCollision : ProjectileAmmo
         // of the frame.
         GameObject Impact = Instantiate(ImpactEffect, projectile.gameObject.transform.position, projectile.gameObject.transform.rotation);
 
-        // The impact effect lives half a second before it is removed.
-        yield return new WaitForSeconds(0.5f);
-        Destroy(Impact);
+        // The impact effect lives half a second before it is removed; the engine removes it, as
+        // this coroutine ends with the projectile.
+        Destroy(Impact, 0.5f);
+        yield break;
     }
 }

@@ -17,6 +17,8 @@ public class ProjectileAmmoLaser : ProjectileAmmo
         // the hit or to full range.
         LineRenderer trail = Instantiate(Trail, owner.ShootTransform.position, owner.ShootTransform.rotation);
         trail.SetPosition(0, trail.transform.position);
+        // Each shot's trail is removed after a second, the time a TrailFader takes by default.
+        Destroy(trail.gameObject, 1f);
 
         Evvivio.RaycastHit hit;
         // Range bounds the ray, and CollidesWith picks which layers can stop it.
@@ -29,6 +31,8 @@ public class ProjectileAmmoLaser : ProjectileAmmo
                 // Fixed damage of 10, credited to the shooter's PlayerController.
                 hit.Collider.GetComponent<PlayerHealth>().TakeDamage(10, ownerOther);
                 GameObject impact = Instantiate(ImpactCharacterEffect, hit.Point, Quaternion.identity);
+                // Impact effects live half a second, as those of the other ammo do.
+                Destroy(impact, 0.5f);
 
                 // Random.Range with ints excludes the upper bound, so this picks 1, 2 or 3, one
                 // per sound case.
@@ -50,6 +54,7 @@ public class ProjectileAmmoLaser : ProjectileAmmo
             else
             {
                 GameObject impact = Instantiate(ImpactEffect, hit.Point, Quaternion.identity);
+                Destroy(impact, 0.5f);
 
                 int rint = Random.Range(1, 4);
                 switch (rint)

@@ -28,7 +28,7 @@ public class WeaponDropped : Weapon
         // Uses the mine's transform in the same frame it was destroyed, before removal happens.
         GameObject Impact = Instantiate(ImpactEffect, mine.gameObject.transform.position, mine.gameObject.transform.rotation);
 
-        yield return new WaitForSeconds(0.5f);
-        Destroy(Impact);
+        // Removed by the engine after half a second, even if the owner is gone by then.
+        Destroy(Impact, 0.5f);
     }
 }

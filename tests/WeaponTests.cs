@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Evvivio;
-using Evvivio.Samples.TopDown;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -40,9 +39,7 @@ public class WeaponTests {
 		ammo.CollidesWith = -1;
 		ammo.ImpactEffect = impactPrefab;
 		ammo.ImpactCharacterEffect = Host.Prefab(new GameObject("CharacterImpact"));
-		var trail = Host.Prefab(new GameObject("Trail", typeof(LineRenderer), typeof(TrailFader)));
-		trail.GetComponent<TrailFader>().LineRenderer = trail.GetComponent<LineRenderer>();
-		ammo.Trail = trail.GetComponent<LineRenderer>();
+		ammo.Trail = Host.Prefab(new GameObject("Trail", typeof(LineRenderer))).GetComponent<LineRenderer>();
 		var weapon = ScriptableObject.CreateInstance<WeaponShoot>();
 		weapon.Ammo = ammo;
 		return weapon;
@@ -72,6 +69,8 @@ public class WeaponTests {
 		var trail = Object.FindObjectOfType<LineRenderer>();
 		Assert.Equal(new Vector3(1, 0, 0), trail.GetPosition(0));
 		Assert.Equal(new Vector3(2.5f, 0, 0), trail.GetPosition(1));
+		Host.Run(0.5f);
+		Assert.Null(GameObject.Find("CharacterImpact(Clone)"));
 	}
 
 	[Fact]
@@ -91,6 +90,8 @@ public class WeaponTests {
 		Assert.Equal(new Vector3(1, 2.5f, 0), GameObject.Find("Impact(Clone)").transform.position);
 		Assert.True(World.Played("IMPACT_DAMAGE_"));
 		Assert.Equal(100, holder.GetComponent<PlayerHealth>().Health);
+		Host.Run(0.5f);
+		Assert.Null(GameObject.Find("Impact(Clone)"));
 	}
 
 	[Fact]
@@ -140,12 +141,13 @@ public class WeaponTests {
 	}
 
 	[Fact]
-	public void ImpactProjectileIsReplacedByTheImpactEffectWhenItHits() {
+	public void ImpactProjectileIsReplacedByTheImpactEffectWhenItHitsEvenWithTheShooterGone() {
 		Scene(() => World.Add("Wall", new Vector3(3, 0, 0), typeof(BoxCollider2D)));
 		var ammo = ScriptableObject.CreateInstance<ProjectileAmmoCollision>();
 		ammo.ImpactEffect = impactPrefab;
 		Thrown(ammo, Rocket(ammo), 20).Fire(holder);
 		var rocket = GameObject.Find("Rocket(Clone)");
+		Object.Destroy(holder.gameObject);
 
 		Host.Run(0.1f);
 		Assert.False(rocket);
@@ -155,20 +157,6 @@ public class WeaponTests {
 		Assert.True(impact);
 		Host.Run(0.1f);
 		Assert.False(impact);
-	}
-
-	[Fact]
-	public void ImpactProjectileHitWithNoOwnerRecordedDoesNothing() {
-		Scene(() => World.Add("Wall", new Vector3(3, 0, 0), typeof(BoxCollider2D)));
-		var ammo = ScriptableObject.CreateInstance<ProjectileAmmoCollision>();
-		ammo.ImpactEffect = impactPrefab;
-		var rocket = Object.Instantiate(Host.Prefab(Rocket(ammo)), new Vector3(2, 0, 0), Quaternion.identity);
-		rocket.GetComponent<Rigidbody2D>().velocity = new Vector2(20, 0);
-
-		Host.Run(0.1f);
-		Assert.Contains("On collision", Host.Log);
-		Assert.True(rocket);
-		Assert.Null(GameObject.Find("Impact(Clone)"));
 	}
 
 	[Fact]
@@ -188,6 +176,7 @@ public class WeaponTests {
 		Assert.False(mine);
 		var impact = GameObject.Find("Impact(Clone)");
 		Assert.Equal(new Vector3(4, 2, 0), impact.transform.position);
+		Object.Destroy(holder.gameObject);
 		Host.Run(0.5f);
 		Assert.False(impact);
 	}
