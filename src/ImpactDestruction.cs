@@ -8,7 +8,7 @@ public class ImpactDestruction : MonoBehaviour {
 
 	void Start () {
 
-		StartCoroutine(DeleteMyself(gameObject));
+		StartCoroutine(DisableTrigger(gameObject));
 
 	}
 
@@ -17,8 +17,7 @@ public class ImpactDestruction : MonoBehaviour {
         if (other.sharedMaterial && other.sharedMaterial.name == "Player")
 		{
 			Debug.Log("Giving damage to player " + other.name);
-			PlayerController owner = null;
-			other.GetComponent<PlayerHealth> ().TakeDamage (100, owner);
+			other.GetComponent<PlayerHealth> ().TakeDamage (100, null);
 
 		    AudioManager.Play(AudioManager.Sounds.HUMAN_HIT_1);
 		}
@@ -31,7 +30,7 @@ public class ImpactDestruction : MonoBehaviour {
 		
 	}
 
-	private IEnumerator DeleteMyself(GameObject owner) {
+	private IEnumerator DisableTrigger(GameObject owner) {
 
 		yield return new WaitForEndOfFrame ();
 		yield return new WaitForEndOfFrame ();

@@ -27,9 +27,9 @@ public class ProjectileAmmoLaser : ProjectileAmmo
             // A player is recognised by its collider's physics material name, not by layer or tag.
             if (hit.Collider.sharedMaterial && hit.Collider.sharedMaterial.name == "Player")
             {
-                var ownerOther = owner.GetComponent<PlayerController>();
+                var attacker = owner.GetComponent<PlayerController>();
                 // Fixed damage of 10, credited to the shooter's PlayerController.
-                hit.Collider.GetComponent<PlayerHealth>().TakeDamage(10, ownerOther);
+                hit.Collider.GetComponent<PlayerHealth>().TakeDamage(10, attacker);
                 GameObject impact = Instantiate(ImpactCharacterEffect, hit.Point, Quaternion.identity);
                 // Impact effects live half a second, as those of the other ammo do.
                 Destroy(impact, 0.5f);
