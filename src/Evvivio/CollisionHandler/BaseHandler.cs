@@ -8,7 +8,7 @@ namespace Evvivio.CollisionHandler
         /// <summary>
         /// One shared handler per concrete type, created through its parameterless constructor.
         /// </summary>
-        public static readonly U Instance = Activator.CreateInstance<U>();
+        public static readonly U Instance = new U();
 
         protected BaseHandler()
         {
@@ -19,7 +19,7 @@ namespace Evvivio.CollisionHandler
         /// </summary>
         public Rect GetRect(EvvivioCollider collider)
         {
-            return new Rect((float)(-collider.Diameter / 2), (float)(-collider.Diameter / 2), (float)collider.Diameter, (float)collider.Diameter);
+            return new Rect(-collider.Diameter / 2, -collider.Diameter / 2, collider.Diameter, collider.Diameter);
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Evvivio.CollisionHandler
             return new CustomContactPoint2D() { Normal = normal, Point = position };
         }
 
-        protected static void FinalizeCollisionResult(GenerateCollisionResult result, Rigidbody2D rigidbody2D, Rigidbody2D rigidbody2D_2)
+        protected static void FinalizeCollisionResult(GenerateCollisionResult result, Rigidbody2D rigidbody2D, Rigidbody2D otherRigidbody2D)
         {
             CalculateCollisionNormal(result);
             // With no usable contact normals, the relative velocity is used instead; if both
@@ -45,7 +45,7 @@ namespace Evvivio.CollisionHandler
             {
                 result.Normal =
                     (rigidbody2D ? rigidbody2D.velocity : Vector2.zero) -
-                    (rigidbody2D_2 ? rigidbody2D_2.velocity : Vector2.zero);
+                    (otherRigidbody2D ? otherRigidbody2D.velocity : Vector2.zero);
                 result.Normal.Normalize();
             }
 

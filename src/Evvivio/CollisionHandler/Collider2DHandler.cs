@@ -37,42 +37,42 @@ namespace Evvivio.CollisionHandler
             Vector3 pixelOffset, int top, int bottom, int left, int right)
         {
             var result = new GenerateCollisionResult();
-            List<CustomContactPoint2D> list1 = null;
-            List<CustomContactPoint2D> list2 = null;
+            List<CustomContactPoint2D> selfContactPoints = null;
+            List<CustomContactPoint2D> otherContactPoints = null;
             var done = false;
 
             for (var y = top; y < bottom && !done; ++y)
             {
                 for (var x = left; x < right; ++x)
                 {
-                    int dp_x = x;
-                    int dp_y = y;
+                    int selfX = x;
+                    int selfY = y;
                     // Shift from centred coordinates to the texture's zero-based grid.
-                    dp_x += collider.Diameter / 2;
-                    dp_y += collider.Diameter / 2;
+                    selfX += collider.Diameter / 2;
+                    selfY += collider.Diameter / 2;
 
                     // Truncating the offset can shift the sample by up to one pixel.
-                    int bp_x = x - (int)pixelOffset.x;
-                    int bp_y = y - (int)pixelOffset.y;
+                    int otherX = x - (int)pixelOffset.x;
+                    int otherY = y - (int)pixelOffset.y;
 
-                    var bXy = new Vector2(bp_x / 100f + other.transform.position.x, bp_y / 100f + other.transform.position.y);
+                    var otherPosition = new Vector2(otherX / 100f + other.transform.position.x, otherY / 100f + other.transform.position.y);
 
                     
-                    var first = collider.GetRotatedPixel(dp_x, dp_y, false) >= collider.IsoValueThreshold;
-                    if (!first || !IsSolid(other, bXy)) continue;
+                    var selfPass = collider.GetRotatedPixel(selfX, selfY, false) >= collider.IsoValueThreshold;
+                    if (!selfPass || !IsSolid(other, otherPosition)) continue;
                     
                     result.DetectedCollision = true;
                     if (options.GenerateSelfCollisionObject)
                     {
-                        if (list1 == null) list1 = new List<CustomContactPoint2D>();
+                        if (selfContactPoints == null) selfContactPoints = new List<CustomContactPoint2D>();
                         // Texture mode keeps only the first contact point.
-                        if ((collider.Mode != PixelColliderMode.Texture || list1.Count == 0))
-                            list1.Add(GenerateContactPoint(collider, dp_x, dp_y, options.OtherAccuracy));
+                        if ((collider.Mode != PixelColliderMode.Texture || selfContactPoints.Count == 0))
+                            selfContactPoints.Add(GenerateContactPoint(collider, selfX, selfY, options.OtherAccuracy));
                     }
                     if (options.GenerateOtherCollisionObject)
                     {
-                        if (list2 == null) list2 = new List<CustomContactPoint2D>();
-                        list2.Add(GenerateContactPoint(other, bXy));
+                        if (otherContactPoints == null) otherContactPoints = new List<CustomContactPoint2D>();
+                        otherContactPoints.Add(GenerateContactPoint(other, otherPosition));
                     }
                     // Texture mode, or a call that only asks whether a hit exists, stops at the
                     // first hit.
@@ -84,8 +84,8 @@ namespace Evvivio.CollisionHandler
                 }
             }
 
-            if (list1 != null) result.SelfContactPoints = list1.ToArray();
-            if (list2 != null) result.OtherContactPoints = list2.ToArray();
+            if (selfContactPoints != null) result.SelfContactPoints = selfContactPoints.ToArray();
+            if (otherContactPoints != null) result.OtherContactPoints = otherContactPoints.ToArray();
 
             FinalizeCollisionResult(result, collider.GetComponent<Rigidbody2D>(), other.GetComponent<Rigidbody2D>());
 
@@ -99,8 +99,7 @@ namespace Evvivio.CollisionHandler
         protected Rect GetRect(Collider2D collider)
         {
             var bounds = collider.bounds;
-            var rect = Rect.MinMaxRect(-bounds.size.x * 100f, -bounds.size.y * 100f, bounds.size.x * 100f, bounds.size.y * 100f);
-            return rect;
+            return Rect.MinMaxRect(-bounds.size.x * 100f, -bounds.size.y * 100f, bounds.size.x * 100f, bounds.size.y * 100f);
         }
     }
 

@@ -14,13 +14,13 @@ namespace Evvivio.CollisionHandler
             // Same pixel-space framing as the collider version, with both sides texture-based.
             var pixelOffset = (other.transform.position - collider.transform.position) * 100;
             var rect = GetRect(collider);
-            var rect2 = GetRect(other);
-            rect2.x += pixelOffset.x;
-            rect2.y += pixelOffset.y;
-            var top = Mathf.RoundToInt(Mathf.Max(rect.yMin, rect2.yMin));
-            var bottom = Mathf.RoundToInt(Mathf.Min(rect.yMax, rect2.yMax));
-            var left = Mathf.RoundToInt(Mathf.Max(rect.xMin, rect2.xMin));
-            var right = Mathf.RoundToInt(Mathf.Min(rect.xMax, rect2.xMax));
+            var otherRect = GetRect(other);
+            otherRect.x += pixelOffset.x;
+            otherRect.y += pixelOffset.y;
+            var top = Mathf.RoundToInt(Mathf.Max(rect.yMin, otherRect.yMin));
+            var bottom = Mathf.RoundToInt(Mathf.Min(rect.yMax, otherRect.yMax));
+            var left = Mathf.RoundToInt(Mathf.Max(rect.xMin, otherRect.xMin));
+            var right = Mathf.RoundToInt(Mathf.Min(rect.xMax, otherRect.xMax));
             return DetectCollisions(ref options, collider, other, pixelOffset, top, bottom, left, right);
         }
 
@@ -28,8 +28,8 @@ namespace Evvivio.CollisionHandler
             Vector3 pixelOffset, int top, int bottom, int left, int right)
         {
             var result = new GenerateCollisionResult();
-            List<CustomContactPoint2D> list1 = null;
-            List<CustomContactPoint2D> list2 = null;
+            List<CustomContactPoint2D> selfContactPoints = null;
+            List<CustomContactPoint2D> otherContactPoints = null;
             var done = false;
 
             for (var y = top; y < bottom && !done; y++)
@@ -60,16 +60,16 @@ namespace Evvivio.CollisionHandler
                         result.DetectedCollision = true;
                         if (options.GenerateSelfCollisionObject)
                         {
-                            if (list1 == null) list1 = new List<CustomContactPoint2D>();
-                            if (collider.Mode != PixelColliderMode.Texture || list1.Count == 0)
-                                list1.Add(GenerateContactPoint(collider, selfX, selfY, options.OtherAccuracy));
+                            if (selfContactPoints == null) selfContactPoints = new List<CustomContactPoint2D>();
+                            if (collider.Mode != PixelColliderMode.Texture || selfContactPoints.Count == 0)
+                                selfContactPoints.Add(GenerateContactPoint(collider, selfX, selfY, options.OtherAccuracy));
                         }
 
                         if (options.GenerateOtherCollisionObject)
                         {
-                            if (list2 == null) list2 = new List<CustomContactPoint2D>();
-                            if (other.Mode != PixelColliderMode.Texture || list2.Count == 0)
-                                list2.Add(GenerateContactPoint(other, otherX, otherY, options.SelfAccuracy));
+                            if (otherContactPoints == null) otherContactPoints = new List<CustomContactPoint2D>();
+                            if (other.Mode != PixelColliderMode.Texture || otherContactPoints.Count == 0)
+                                otherContactPoints.Add(GenerateContactPoint(other, otherX, otherY, options.SelfAccuracy));
                         }
 
                         // Early exit needs both sides in texture mode, since each keeps only one
@@ -84,8 +84,8 @@ namespace Evvivio.CollisionHandler
                 }
             }
 
-            if (list1 != null) result.SelfContactPoints = list1.ToArray();
-            if (list2 != null) result.OtherContactPoints = list2.ToArray();
+            if (selfContactPoints != null) result.SelfContactPoints = selfContactPoints.ToArray();
+            if (otherContactPoints != null) result.OtherContactPoints = otherContactPoints.ToArray();
 
             FinalizeCollisionResult(result, collider.GetComponent<Rigidbody2D>(), other.GetComponent<Rigidbody2D>());
 
