@@ -172,17 +172,17 @@ namespace Evvivio {
 		internal void OnTransmitterTriggerExit2D(Collider2D collider) {
 			// Counts are kept under the mapped collider, as in HandleCollision.
 			var targetCustomCollider = collider.gameObject.GetComponentInParent<CustomCollider>();
-			var covertedCollider = (targetCustomCollider) ? targetCustomCollider.GetComponent<Collider2D>() : collider;
+			var convertedCollider = (targetCustomCollider) ? targetCustomCollider.GetComponent<Collider2D>() : collider;
 			// Exit is sent only for colliders that had an enter; unknown colliders are ignored.
-			if (this.GetCollisionCount(covertedCollider) != 0) {
+			if (this.GetCollisionCount(convertedCollider) != 0) {
 				var isTriggerCollision = this.IsTrigger || (targetCustomCollider && targetCustomCollider.IsTrigger
-					|| (!targetCustomCollider && covertedCollider.isTrigger));
+					|| (!targetCustomCollider && convertedCollider.isTrigger));
 
-				this.DispatchOnCollisionExit(this.gameObject, isTriggerCollision, this.GenerateCollision2D(covertedCollider, null));
+				this.DispatchOnCollisionExit(this.gameObject, isTriggerCollision, this.GenerateCollision2D(convertedCollider, null));
 				if (!targetCustomCollider) {
 					this.DispatchOnCollisionExit(collider.gameObject, isTriggerCollision, this.GenerateCollision2D(proxyCollider, null));
 				}
-				this.collisionCount.Remove(covertedCollider);
+				this.collisionCount.Remove(convertedCollider);
 			}
 		}
 
@@ -217,8 +217,8 @@ namespace Evvivio {
 				if (!Collisions.TryGet(this.gameObject.GetInstanceID(), otherCollider.gameObject.GetInstanceID(), out collision)) {
 					collision = this.GenerateCollision(targetCustomCollider,
 														new GenerateCollisionOptions {
-															GenerateOtherCollisionObject = true && !isTriggerCollision,
-															GenerateSelfCollisionObject = true && !isTriggerCollision,
+															GenerateOtherCollisionObject = !isTriggerCollision,
+															GenerateSelfCollisionObject = !isTriggerCollision,
 															SelfAccuracy = (isTriggerCollision) ? NormalAccuracy.Zero : this.NormalAccuracy,
 															OtherAccuracy = (isTriggerCollision) ? NormalAccuracy.Zero : targetCustomCollider.NormalAccuracy
 														});
@@ -232,8 +232,8 @@ namespace Evvivio {
 			} else {
 				collision = this.GenerateCollision(otherCollider,
 													new GenerateCollisionOptions {
-														GenerateOtherCollisionObject = true && !isTriggerCollision,
-														GenerateSelfCollisionObject = true && !isTriggerCollision,
+														GenerateOtherCollisionObject = !isTriggerCollision,
+														GenerateSelfCollisionObject = !isTriggerCollision,
 														SelfAccuracy = (isTriggerCollision) ? NormalAccuracy.Zero : this.NormalAccuracy,
 														OtherAccuracy = (isTriggerCollision) ? NormalAccuracy.Zero : this.NormalAccuracy
 													});

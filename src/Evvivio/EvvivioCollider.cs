@@ -196,10 +196,9 @@ namespace Evvivio {
 			// to an empty result.
 			if (otherCollider is EvvivioCollider && !((EvvivioCollider)otherCollider).useNativeUnityCollider)
 			{
-				var col = (EvvivioCollider)otherCollider;
 				return
 					CollisionHandler.BaseHandler<
-						CollisionHandler.PixelHandler>.Instance.GenerateCollisionResult(this, col, options);
+						CollisionHandler.PixelHandler>.Instance.GenerateCollisionResult(this, (EvvivioCollider)otherCollider, options);
 			}
 			return new GenerateCollisionResult();
 		}
@@ -220,7 +219,7 @@ namespace Evvivio {
 			localPos.y = oy;
 
 			int radius = (int) accuracy;
-			if((int) accuracy == 0) {
+			if(radius == 0) {
 				return Vector2.zero;
 			}
 			for (int x = ox - radius; x <= ox + radius; x++) {
@@ -267,7 +266,7 @@ namespace Evvivio {
 					// GetNormalAt reads around the image centre, so it is handed the hit pixel's
 					// position in that frame.
 					var normalPos = UnitConversionHelper.PixelToWorldSpace(transform, new Vector3(x0, y0), Width / 2, Height / 2, PixelsPerUnit);
-					hit = RaycastHit.Create(Vector3.Distance(ray.origin, hitPos), hitPos, GetNormalAt(normalPos, NormalAccuracy.Normal), (Collider2D) proxyCollider);
+					hit = RaycastHit.Create(Vector3.Distance(ray.origin, hitPos), hitPos, GetNormalAt(normalPos, NormalAccuracy.Normal), proxyCollider);
 					return true;
 				}
 			}

@@ -49,14 +49,14 @@ namespace Evvivio {
         var unityHit = unityHits[i];
 
         RaycastHit hit;
-        CustomCollider pc = null;
+        CustomCollider customCollider = null;
 
         // If the hit collider was a evvivio proxy collider, build a fitting RaycastHit
         if (unityHit.collider.name == "Evvivio.ProxyCollider" && unityHit.transform.parent
-            && (pc = unityHit.transform.parent.GetComponent<CustomCollider>())) {
+            && (customCollider = unityHit.transform.parent.GetComponent<CustomCollider>())) {
           // A proxy hit that the custom collider's own raycast rejects is dropped from the
           // results.
-          if (!pc.Raycast(ray, out hit, distance)) {
+          if (!customCollider.Raycast(ray, out hit, distance)) {
             continue;
           }
         } else {// otherwise just copy the information

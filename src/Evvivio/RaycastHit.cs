@@ -47,12 +47,12 @@ namespace Evvivio {
     /// The normal is sampled from the evvivio collider at the hit point instead of taken from the
     /// physics engine.
     /// </summary>
-    public static RaycastHit Create(float distance, Vector3 point, EvvivioCollider modificable, Collider2D collider) {
+    public static RaycastHit Create(float distance, Vector3 point, EvvivioCollider evvivioCollider, Collider2D collider) {
       return new RaycastHit {
         Distance = distance,
         Point = point,
         Collider = collider,
-        Normal = modificable.GetNormalAt(point, NormalAccuracy.Normal)
+        Normal = evvivioCollider.GetNormalAt(point, NormalAccuracy.Normal)
       };
     }
   }
