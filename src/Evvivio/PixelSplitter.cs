@@ -88,7 +88,7 @@ namespace Evvivio {
 
 		protected virtual GameObject CreateFragment(Vector3 position, RegionFinder<byte>.Region colliderRegion,
 		                                            RegionFinder<Color32>.Region pixelRegion) {
-			var fragment = Instantiate(gameObject, position, transform.rotation) as GameObject;
+			var fragment = Instantiate(gameObject, position, transform.rotation);
 			var fragmentCollider = fragment.GetComponent<EvvivioCollider>();
 			var fragmentTexture = fragment.GetComponent<EvvivioTexture>();
 			var fragmentSplitter = fragment.GetComponent<PixelSplitter>();

@@ -26,7 +26,7 @@ namespace Evvivio.Pooling {
 		}
 		
 		protected override GameObject Create() {
-			return (GameObject)Object.Instantiate(prefab);
+			return Object.Instantiate(prefab);
 		}
 
 		protected override void Release(GameObject what) {

@@ -39,9 +39,9 @@ namespace Evvivio.Core.NativeCollider {
       foreach (var c in evvivioCollider.GetComponents<Collider2D>()) {
         if (c != collider || destroy) {
           if (Application.isEditor) {
-            Object.DestroyImmediate((Object)c);
+            Object.DestroyImmediate(c);
           } else {
-            Object.Destroy((Object)c);
+            Object.Destroy(c);
           }
         }
       }
