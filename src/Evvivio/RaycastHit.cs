@@ -1,11 +1,6 @@
-using System.Runtime.InteropServices;
 using UnityEngine;
 
 namespace Evvivio {
-  /// <summary>
-  /// Size = 1 is only a minimum; the fields still take their full size.
-  /// </summary>
-  [StructLayout(LayoutKind.Sequential, Size = 1)]
   public struct RaycastHit {
     public float Distance {
       get;
