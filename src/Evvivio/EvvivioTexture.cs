@@ -161,10 +161,10 @@ namespace Evvivio {
 				// The pixels are read from the shared texture before texture is replaced with an
 				// empty private one; OnWillRenderObject then fills that copy.
 				pixels = texture.GetPixels32();
-				var sharedTexture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false);
-				sharedTexture.wrapMode = texture.wrapMode;
-				sharedTexture.filterMode  = texture.filterMode;
-				texture = sharedTexture;
+				var ownTexture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false);
+				ownTexture.wrapMode = texture.wrapMode;
+				ownTexture.filterMode  = texture.filterMode;
+				texture = ownTexture;
 				UpdateSpriteRenderer();
 			}
 		}
